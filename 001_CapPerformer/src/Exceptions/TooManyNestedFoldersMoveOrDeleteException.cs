@@ -1,0 +1,11 @@
+using System;
+
+namespace CapPerformer.Exceptions
+{
+    /// <summary>
+    /// Adds no members; it only marks this case by its type.
+    /// </summary>
+    internal class TooManyNestedFoldersMoveOrDeleteException : Exception
+    {
+    }
+}

@@ -1,0 +1,246 @@
+using CapPerformer.Models.Common;
+using CapPerformer.Models.Settings;
+using CapPerformer.Other;
+using CapPerformer.Properties;
+using CapPerformer.ViewModels.Common;
+using GalaSoft.MvvmLight.CommandWpf;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using System.Windows.Threading;
+using static CapPerformer.Other.Enums;
+
+namespace CapPerformer.ViewModels
+{
+    /// <summary>
+    /// Drives the settings screen: the root folder plus up to four nested catalog levels, each
+    /// refilled when the selection above it changes.
+    /// </summary>
+    public class SettingsViewModel : BaseViewModel
+    {
+        private string _defaultExtension;
+        private bool _isRefreshing;
+        private CatalogModel _lastSelected;
+        private string _level0_SourceFolder;
+
+        public SettingsViewModel()
+        {
+            DefaultExtension = Settings.Default.default_extension;
+            Level0_SourceFolder = Settings.Default.default_folder_with_collection;
+
+            // LevelsCatalogs is indexed by level, so slot 0 stays null because the root has no
+            // list of its own. Slots 1 to 4 hold the subfolders shown at each nested level.
+            LevelsCatalogs.Add(null);
+            for (int i = 0; i < 4; i++)
+            {
+                LevelsCatalogs.Add(new ObservableCollection<CatalogModel>());
+            }
+            // SelectedCatalogs[0] is the root catalog, and slots 1 to 4 hold the pick at each
+            // level.
+            for (int i = 0; i < 5; i++)
+            {
+                SelectedCatalogs.Add(null);
+            }
+
+            // The handler is subscribed before the root is assigned, so that assignment goes
+            // through the same handler that reloads the next level.
+            SelectedCatalogs.CollectionChanged += SelectedCatalogsChanged;
+            string path = Settings.Default.default_folder_with_collection;
+            if (path != null && Directory.Exists(path))
+            {
+                SelectedCatalogs[0] = new DirectoryInfo(path).LoadCatalogModel();
+            }
+
+            PrepareCommands();
+
+            RefreshLevel(0);
+        }
+
+        public RelayCommand<object> ChangeRootFolderCommand { get; private set; }
+
+        public string DefaultExtension { get => _defaultExtension; set => Set(() => DefaultExtension, ref _defaultExtension, value); }
+
+        public bool IsRefreshing { get => _isRefreshing; set => Set(() => IsRefreshing, ref _isRefreshing, value); }
+
+        public CatalogModel LastSelected { get => _lastSelected; set => Set(() => LastSelected, ref _lastSelected, value); }
+
+        public string Level0_SourceFolder { get => _level0_SourceFolder; set => Set(() => Level0_SourceFolder, ref _level0_SourceFolder, value); }
+
+        public List<ObservableCollection<CatalogModel>> LevelsCatalogs { get; } = new List<ObservableCollection<CatalogModel>>();
+
+        public RelayCommand RefreshAllCatalogsDataCommand { get; private set; }
+
+        public SelectedCatalogsCollection<CatalogModel> SelectedCatalogs { get; } = new SelectedCatalogsCollection<CatalogModel>();
+
+        public void RefreshLevel(int level)
+        {
+            try
+            {
+                var currentLevelPath = Level0_SourceFolder;
+                // Directory.Exists returns false for null, so an unset path gets the not-found
+                // message, while an empty one only prompts the user to choose a folder.
+                if (currentLevelPath != string.Empty && !Directory.Exists(currentLevelPath))
+                {
+                    throw new DirectoryNotFoundException(currentLevelPath);
+                }
+                else if (currentLevelPath == string.Empty)
+                {
+                    StatusInfoViewModel.SetNewMessage(Resources.ChooseFolderWithCollection, StatusLevels.Info, 5000);
+                    return;
+                }
+                if (level == 0)
+                {
+                    // Level 0 re-reads the saved folder and refills only level 1.
+                    Level0_SourceFolder = Settings.Default.default_folder_with_collection;
+                    RefreshLevel(1);
+                    Dispatcher.CurrentDispatcher.Invoke(() =>
+                    {
+                        RaisePropertyChanged("SelectedCatalogs");
+                        RaisePropertyChanged("SelectedCatalogs[0]");
+                        RaisePropertyChanged("LevelsCatalogs");
+                        RaisePropertyChanged("LevelsCatalogs[0]");
+                    });
+                    return;
+                }
+                // The path joins the picks above this level. For example, level 3 gives
+                // root\<level 1 name>\<level 2 name>, so slots 1 to level-1 must be non-null.
+                for (int i = 1; i < level; i++)
+                {
+                    currentLevelPath = currentLevelPath + "\\" + SelectedCatalogs[i].DirName;
+                }
+                // Clears this level and all deeper ones, so no subfolders from the previous pick
+                // remain.
+                if (level <= 3)
+                {
+                    for (int i = level; i <= 4; i++)
+                    {
+                        LevelsCatalogs[i].Clear();
+                    }
+                }
+                var info = new DirectoryInfo(currentLevelPath);
+                info.GetDirectories().ToList().ForEach(x =>
+                {
+                    var catalogModel = x.LoadCatalogModel();
+                    LevelsCatalogs[level].Add(catalogModel);
+                });
+            }
+            catch (DirectoryNotFoundException)
+            {
+                StatusInfoViewModel.SetNewMessage(Resources.LastSelectedFolderNotFoundChooseNew, StatusLevels.Error, 8000);
+            }
+        }
+
+        public override void Unloaded()
+        {
+            Settings.Default.Save();
+        }
+
+        protected sealed override void PrepareCommands()
+        {
+            base.PrepareCommands();
+            ChangeRootFolderCommand = new RelayCommand<object>(ChangeRootFolder);
+            RefreshAllCatalogsDataCommand = new RelayCommand(RefreshAllCatalogsData, () => !string.IsNullOrEmpty(Level0_SourceFolder));
+        }
+
+        private void ChangeRootFolder(object parameter)
+        {
+            if (parameter == null)
+            {
+                using (var folderBrowser = new FolderBrowserDialog())
+                {
+                    folderBrowser.SelectedPath = Settings.Default.default_folder_with_collection;
+                    folderBrowser.Description = Resources.ChooseFolderWithCollection;
+                    // Cancelling returns before the main view reload at the end of the method.
+                    if (folderBrowser.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
+                    // The setting is what RefreshLevel(0) and the "default" branch read back, so
+                    // it is written before them.
+                    Settings.Default.default_folder_with_collection = folderBrowser.SelectedPath;
+                    Settings.Default.Save();
+                    Level0_SourceFolder = folderBrowser.SelectedPath;
+                    SelectedCatalogs[0] = new DirectoryInfo(folderBrowser.SelectedPath).LoadCatalogModel();
+                    RefreshLevel(0);
+                    StatusInfoViewModel.SetNewMessage(Resources.SuccessfullyLoadedFolderWithCollection, StatusLevels.OK, 5000);
+                }
+            }
+            else if ((string)parameter == "default")
+            {
+                // Setting null first makes the real value below raise a change notification even
+                // when it equals the current one. The change handler ignores a null catalog, so
+                // only the new model triggers a reload.
+                Level0_SourceFolder = null;
+                SelectedCatalogs[0] = null;
+                Level0_SourceFolder = Settings.Default.default_folder_with_collection;
+                SelectedCatalogs[0] = new DirectoryInfo(Level0_SourceFolder).LoadCatalogModel();
+                RefreshLevel(0);
+                StatusInfoViewModel.SetNewMessage(Resources.SuccessfullyLoadedFolderWithCollection, StatusLevels.OK, 5000);
+            }
+            // Runs after either branch and for any other string parameter, so the main view picks
+            // up the current catalogs.
+            ViewModelLocator.Instance.MainViewModel.LoadCatalogsData();
+        }
+
+        private async void RefreshAllCatalogsData()
+        {
+            try
+            {
+                // Set before the checks so the finally block clears it on every path, including
+                // the early return.
+                IsRefreshing = true;
+                // Copied to a local so the background task works on the folder as it was when the
+                // refresh started.
+                var sourceFolder = Level0_SourceFolder;
+                if (sourceFolder != string.Empty && !Directory.Exists(sourceFolder))
+                {
+                    throw new DirectoryNotFoundException(sourceFolder);
+                }
+                else if (sourceFolder == string.Empty)
+                {
+                    return;
+                }
+
+                StatusInfoViewModel.SetNewMessage(Resources.RefreshingCatalogsDataPleaseWait, StatusLevels.Info);
+                // The scan runs off the UI thread. Its exceptions surface at the await and reach
+                // the handlers below.
+                await Task.Run(() => sourceFolder.RefreshDataRecursively());
+                // Reloads the tree from the saved folder so the lists show the refreshed data.
+                ChangeRootFolder("default");
+                StatusInfoViewModel.SetNewMessage(Resources.SuccessfullyRefreshedInformation, StatusLevels.OK, 5000);
+            }
+            catch (DirectoryNotFoundException)
+            {
+                StatusInfoViewModel.SetNewMessage(Resources.LastSelectedFolderNotFoundChooseNew, StatusLevels.Error, 8000);
+            }
+            catch (Exception ex)
+            {
+                StatusInfoViewModel.SetNewMessage(Resources.UnexpectedErrorWhileRefreshing, StatusLevels.Error, 8000);
+                Logger.Error(ex);
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
+        }
+
+        private void SelectedCatalogsChanged(object sender, EventArgs e)
+        {
+            // The collection must raise SelectedCatalogChangedEventArgs, whose index tells which
+            // level was picked.
+            var index = (e as SelectedCatalogChangedEventArgs).IndexOfChanged;
+            // Clearing a slot reloads nothing. A new pick becomes LastSelected and refills the
+            // level below it.
+            if ((e as SelectedCatalogChangedEventArgs).NewValue != null)
+            {
+                LastSelected = SelectedCatalogs[index];
+                LastSelected.PropertyChanged += CatalogModelPropertyChanged;
+                RefreshLevel(index + 1);
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Common.Dtos
+{
+    public class WeatherForecast
+    {
+        public DateTime Date { get; set; }
+
+        public int TemperatureC { get; set; }
+
+        /// <summary>
+        /// Integer truncation toward zero, so 10 °C gives 32 + 17 = 49.
+        /// </summary>
+        public int TemperatureF => 32 + (int)(TemperatureC / 0.5556);
+
+        public string Summary { get; set; }
+    }
+}
