@@ -1,7 +1,6 @@
 using CapPerformer.Extensions;
 using CapPerformer.Models;
 using CapPerformer.Models.Settings;
-using CapPerformer.ViewModel;
 using Common.Utils;
 using Ninject;
 using System;

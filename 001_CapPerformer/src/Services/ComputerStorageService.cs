@@ -132,9 +132,9 @@ namespace CapPerformer.Services
                 };
 
                 // Flags accumulate, so a cork cap that is also larger carries both bits.
-                capCollection.Attribute |= capFile.IsCork ? CapAttribute.IsCorkAttribute : 0;
-                capCollection.Attribute |= capFile.IsUnbottled ? CapAttribute.IsUnbottledAttribute : 0;
-                capCollection.Attribute |= capFile.IsLargerThanNormal ? CapAttribute.IsLargerAttribute : 0;
+                capCollection.Attribute |= capFile.IsCork ? CapAttribute.IsCork : 0;
+                capCollection.Attribute |= capFile.IsUnbottled ? CapAttribute.IsUnbottled : 0;
+                capCollection.Attribute |= capFile.IsLargerThanNormal ? CapAttribute.IsLargerThanNormal : 0;
                 capsInFolder.Add(capCollection);
             }
             foreach (var dir in Directory.GetDirectories(sDir))

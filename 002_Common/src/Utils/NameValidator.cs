@@ -22,12 +22,12 @@ namespace Common.Utils
         /// Empty string matches because the pattern uses *, and a null name throws from
         /// Regex.IsMatch.
         /// </summary>
-        public static bool ValidateDirectoryName(string name)
+        public static bool ValidateDirectoryName(this string name)
         {
             return ValidDirectoryName.IsMatch(name);
         }
 
-        public static bool ValidateFileName(string name)
+        public static bool ValidateFileName(this string name)
         {
             return ValidFileName.IsMatch(name);
         }

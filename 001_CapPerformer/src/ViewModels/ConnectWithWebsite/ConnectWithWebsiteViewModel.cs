@@ -155,15 +155,15 @@ namespace CapPerformer.ViewModels.ConnectWithWebsite
                 Operation = operation.ToUpper()
             };
 
-            if (cap.Attribute.HasFlag(CapAttribute.Cork))
+            if (cap.Attribute.HasFlag(CapAttribute.IsCork))
             {
                 fileUploadResult.Attributes += Resources.Cork + ", ";
             }
-            if (cap.Attribute.HasFlag(CapAttribute.Unbottled))
+            if (cap.Attribute.HasFlag(CapAttribute.IsUnbottled))
             {
                 fileUploadResult.Attributes += Resources.Unbottled + ", ";
             }
-            if (cap.Attribute.HasFlag(CapAttribute.Larger))
+            if (cap.Attribute.HasFlag(CapAttribute.IsLargerThanNormal))
             {
                 fileUploadResult.Attributes += Resources.Larger+ ", ";
             }
