@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,13 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using CapPerformer.ViewModels.Common;
+using CapPerformer.Messages;
 using CapPerformer.Models.MainWindow;
 using CapPerformer.Other;
+using CapPerformer.ViewModels.Main;
 
-using Emgu.CV;
-using Emgu.CV.UI;
-using Emgu.CV.Structure;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace CapPerformer.ViewModels
@@ -27,21 +24,8 @@ namespace CapPerformer.ViewModels
         public MainView()
         {
             InitializeComponent();
-
-            Loaded += (s, e) =>
-            {
-                ((BaseViewModel)DataContext).RegisterWindow(this);
-            };
         }
         private MainViewModel MainViewModel => DataContext as MainViewModel;
-        public Task UpdateImageOfCroppedCap(Image<Bgr, byte> img)
-        {
-            return Task.Run(() => ibReadyToSave.Image = img as IImage);
-        }
-        public Task UpdateScan(Image<Bgr, byte> img)
-        {
-            return Task.Run(() => ibCanny.Image = img as IImage);
-        }
 
         /// <summary>
         /// Starts an in-place rename, but only when the clicked label belongs to an already
@@ -103,7 +87,7 @@ namespace CapPerformer.ViewModels
                         // can update its own records of the cap.
                         MainViewModel.RenameCap(fileNameWOExtBackup + imgModel.Extension, imgModel.FileName);
                         textbox.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
-                        ((MainViewModel)DataContext).StatusInfoViewModel.SetNewMessage(Properties.Resources.FileNameChanged, new StatusLevelOk(), 5000);
+                        Messenger.Default.Send(new OkMessage(Properties.Resources.FileNameChanged, 5000));
                     }
                     else
                     {
@@ -116,7 +100,7 @@ namespace CapPerformer.ViewModels
                 catch(Exception) 
                 {
                     e.Handled = true;
-                    ((MainViewModel)DataContext).StatusInfoViewModel.SetNewMessage(Properties.Resources.FileNameNotChanged, new StatusLevelError(), 5000);
+                    Messenger.Default.Send(new ErrorMessage(Properties.Resources.FileNameNotChanged, 5000));
                 }
             }
             else if(e.Key == Key.Escape)
@@ -144,7 +128,7 @@ namespace CapPerformer.ViewModels
             {
                 var listView = sender as ListView;
                 if (listView?.SelectedItem is not ImageDetailsModel selectedImage) return;
-                MainViewModel.DeleteFromViewListWithImages(selectedImage.Path);
+                MainViewModel.DeleteFromViewListWithImages(selectedImage);
             }
         }
         private void imgListFolder_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

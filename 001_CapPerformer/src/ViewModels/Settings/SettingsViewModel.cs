@@ -1,7 +1,9 @@
+using CapPerformer.Messages;
 using CapPerformer.Models.Common;
 using CapPerformer.Models.Settings;
 using CapPerformer.Other;
 using CapPerformer.Properties;
+using CapPerformer.Services;
 using CapPerformer.ViewModels.Common;
 using GalaSoft.MvvmLight.CommandWpf;
 using System;
@@ -12,9 +14,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using static CapPerformer.Other.Enums;
 
-namespace CapPerformer.ViewModels
+namespace CapPerformer.ViewModels.Settings
 {
     /// <summary>
     /// Drives the settings screen: the root folder plus up to four nested catalog levels, each
@@ -26,11 +27,13 @@ namespace CapPerformer.ViewModels
         private bool _isRefreshing;
         private CatalogModel _lastSelected;
         private string _level0_SourceFolder;
+        private readonly SettingsProvider _settings;
 
-        public SettingsViewModel()
+        public SettingsViewModel(SettingsProvider settings)
         {
-            DefaultExtension = Settings.Default.default_extension;
-            Level0_SourceFolder = Settings.Default.default_folder_with_collection;
+            _settings = settings;
+            DefaultExtension = _settings.DefaultExtension;
+            Level0_SourceFolder = _settings.DefaultFolderWithCollection;
 
             // LevelsCatalogs is indexed by level, so slot 0 stays null because the root has no
             // list of its own. Slots 1 to 4 hold the subfolders shown at each nested level.
@@ -49,20 +52,32 @@ namespace CapPerformer.ViewModels
             // The handler is subscribed before the root is assigned, so that assignment goes
             // through the same handler that reloads the next level.
             SelectedCatalogs.CollectionChanged += SelectedCatalogsChanged;
-            string path = Settings.Default.default_folder_with_collection;
+            string path = _settings.DefaultFolderWithCollection;
             if (path != null && Directory.Exists(path))
             {
-                SelectedCatalogs[0] = new DirectoryInfo(path).LoadCatalogModel();
+                SelectedCatalogs[0] = CatalogModelHelper.LoadCatalogModel(new DirectoryInfo(path), _settings.DefaultFolderWithCollection);
             }
 
-            PrepareCommands();
+            ChangeRootFolderCommand = new RelayCommand<object>(ChangeRootFolder);
+            RefreshAllCatalogsDataCommand = new RelayCommand(RefreshAllCatalogsData, () => !string.IsNullOrEmpty(Level0_SourceFolder));
 
             RefreshLevel(0);
         }
 
-        public RelayCommand<object> ChangeRootFolderCommand { get; private set; }
+        public string AdditionalAttribute1 { get => _settings.AdditionalAttribute1; set => _settings.AdditionalAttribute1 = value; }
 
-        public string DefaultExtension { get => _defaultExtension; set => Set(() => DefaultExtension, ref _defaultExtension, value); }
+        public string AdditionalAttribute2 { get => _settings.AdditionalAttribute2; set => _settings.AdditionalAttribute2 = value; }
+
+        public RelayCommand<object> ChangeRootFolderCommand { get; }
+
+        public string DefaultExtension
+        {
+            get => _defaultExtension;
+            set
+            {
+                if (Set(() => DefaultExtension, ref _defaultExtension, value)) _settings.DefaultExtension = value;
+            }
+        }
 
         public bool IsRefreshing { get => _isRefreshing; set => Set(() => IsRefreshing, ref _isRefreshing, value); }
 
@@ -72,9 +87,13 @@ namespace CapPerformer.ViewModels
 
         public List<ObservableCollection<CatalogModel>> LevelsCatalogs { get; } = new List<ObservableCollection<CatalogModel>>();
 
-        public RelayCommand RefreshAllCatalogsDataCommand { get; private set; }
+        public RelayCommand RefreshAllCatalogsDataCommand { get; }
 
         public SelectedCatalogsCollection<CatalogModel> SelectedCatalogs { get; } = new SelectedCatalogsCollection<CatalogModel>();
+
+        public bool ShowConfirmDialogBeforeDeleteCap { get => _settings.ShowConfirmDialogBeforeDeleteCap; set => _settings.ShowConfirmDialogBeforeDeleteCap = value; }
+
+        public bool ShowConfirmDialogBeforeSaveCap { get => _settings.ShowConfirmDialogBeforeSaveCap; set => _settings.ShowConfirmDialogBeforeSaveCap = value; }
 
         public void RefreshLevel(int level)
         {
@@ -89,13 +108,13 @@ namespace CapPerformer.ViewModels
                 }
                 else if (currentLevelPath == string.Empty)
                 {
-                    StatusInfoViewModel.SetNewMessage(Resources.ChooseFolderWithCollection, StatusLevels.Info, 5000);
+                    MessengerInstance.Send(new InfoMessage(Resources.ChooseFolderWithCollection, 5000));
                     return;
                 }
                 if (level == 0)
                 {
                     // Level 0 re-reads the saved folder and refills only level 1.
-                    Level0_SourceFolder = Settings.Default.default_folder_with_collection;
+                    Level0_SourceFolder = _settings.DefaultFolderWithCollection;
                     RefreshLevel(1);
                     Dispatcher.CurrentDispatcher.Invoke(() =>
                     {
@@ -114,7 +133,7 @@ namespace CapPerformer.ViewModels
                 }
                 // Clears this level and all deeper ones, so no subfolders from the previous pick
                 // remain.
-                if (level <= 3)
+                if (level <= 4)
                 {
                     for (int i = level; i <= 4; i++)
                     {
@@ -124,26 +143,20 @@ namespace CapPerformer.ViewModels
                 var info = new DirectoryInfo(currentLevelPath);
                 info.GetDirectories().ToList().ForEach(x =>
                 {
-                    var catalogModel = x.LoadCatalogModel();
+                    var catalogModel = CatalogModelHelper.LoadCatalogModel(x, _settings.DefaultFolderWithCollection);
                     LevelsCatalogs[level].Add(catalogModel);
                 });
             }
             catch (DirectoryNotFoundException)
             {
-                StatusInfoViewModel.SetNewMessage(Resources.LastSelectedFolderNotFoundChooseNew, StatusLevels.Error, 8000);
+                MessengerInstance.Send(new ErrorMessage(Resources.LastSelectedFolderNotFoundChooseNew, 8000));
             }
         }
 
-        public override void Unloaded()
+        public override async Task Unloaded()
         {
-            Settings.Default.Save();
-        }
-
-        protected sealed override void PrepareCommands()
-        {
-            base.PrepareCommands();
-            ChangeRootFolderCommand = new RelayCommand<object>(ChangeRootFolder);
-            RefreshAllCatalogsDataCommand = new RelayCommand(RefreshAllCatalogsData, () => !string.IsNullOrEmpty(Level0_SourceFolder));
+            await base.Unloaded();
+            _settings.Save();
         }
 
         private void ChangeRootFolder(object parameter)
@@ -152,7 +165,7 @@ namespace CapPerformer.ViewModels
             {
                 using (var folderBrowser = new FolderBrowserDialog())
                 {
-                    folderBrowser.SelectedPath = Settings.Default.default_folder_with_collection;
+                    folderBrowser.SelectedPath = _settings.DefaultFolderWithCollection;
                     folderBrowser.Description = Resources.ChooseFolderWithCollection;
                     // Cancelling returns before the main view reload at the end of the method.
                     if (folderBrowser.ShowDialog() != DialogResult.OK)
@@ -161,12 +174,12 @@ namespace CapPerformer.ViewModels
                     }
                     // The setting is what RefreshLevel(0) and the "default" branch read back, so
                     // it is written before them.
-                    Settings.Default.default_folder_with_collection = folderBrowser.SelectedPath;
-                    Settings.Default.Save();
+                    _settings.DefaultFolderWithCollection = folderBrowser.SelectedPath;
+                    _settings.Save();
                     Level0_SourceFolder = folderBrowser.SelectedPath;
-                    SelectedCatalogs[0] = new DirectoryInfo(folderBrowser.SelectedPath).LoadCatalogModel();
+                    SelectedCatalogs[0] = CatalogModelHelper.LoadCatalogModel(new DirectoryInfo(folderBrowser.SelectedPath), _settings.DefaultFolderWithCollection);
                     RefreshLevel(0);
-                    StatusInfoViewModel.SetNewMessage(Resources.SuccessfullyLoadedFolderWithCollection, StatusLevels.OK, 5000);
+                    MessengerInstance.Send(new OkMessage(Resources.SuccessfullyLoadedFolderWithCollection, 5000));
                 }
             }
             else if ((string)parameter == "default")
@@ -176,10 +189,10 @@ namespace CapPerformer.ViewModels
                 // only the new model triggers a reload.
                 Level0_SourceFolder = null;
                 SelectedCatalogs[0] = null;
-                Level0_SourceFolder = Settings.Default.default_folder_with_collection;
-                SelectedCatalogs[0] = new DirectoryInfo(Level0_SourceFolder).LoadCatalogModel();
+                Level0_SourceFolder = _settings.DefaultFolderWithCollection;
+                SelectedCatalogs[0] = CatalogModelHelper.LoadCatalogModel(new DirectoryInfo(Level0_SourceFolder), _settings.DefaultFolderWithCollection);
                 RefreshLevel(0);
-                StatusInfoViewModel.SetNewMessage(Resources.SuccessfullyLoadedFolderWithCollection, StatusLevels.OK, 5000);
+                MessengerInstance.Send(new OkMessage(Resources.SuccessfullyLoadedFolderWithCollection, 5000));
             }
             // Runs after either branch and for any other string parameter, so the main view picks
             // up the current catalogs.
@@ -205,22 +218,22 @@ namespace CapPerformer.ViewModels
                     return;
                 }
 
-                StatusInfoViewModel.SetNewMessage(Resources.RefreshingCatalogsDataPleaseWait, StatusLevels.Info);
+                MessengerInstance.Send(new InfoMessage(Resources.RefreshingCatalogsDataPleaseWait));
                 // The scan runs off the UI thread. Its exceptions surface at the await and reach
                 // the handlers below.
-                await Task.Run(() => sourceFolder.RefreshDataRecursively());
+                await Task.Run(() => CatalogModelHelper.RefreshDataRecursively(sourceFolder, sourceFolder));
                 // Reloads the tree from the saved folder so the lists show the refreshed data.
                 ChangeRootFolder("default");
-                StatusInfoViewModel.SetNewMessage(Resources.SuccessfullyRefreshedInformation, StatusLevels.OK, 5000);
+                MessengerInstance.Send(new OkMessage(Resources.SuccessfullyRefreshedInformation, 5000));
             }
             catch (DirectoryNotFoundException)
             {
-                StatusInfoViewModel.SetNewMessage(Resources.LastSelectedFolderNotFoundChooseNew, StatusLevels.Error, 8000);
+                MessengerInstance.Send(new ErrorMessage(Resources.LastSelectedFolderNotFoundChooseNew, 8000));
             }
             catch (Exception ex)
             {
-                StatusInfoViewModel.SetNewMessage(Resources.UnexpectedErrorWhileRefreshing, StatusLevels.Error, 8000);
-                Logger.Error(ex);
+                MessengerInstance.Send(new ErrorMessage(Resources.UnexpectedErrorWhileRefreshing, 8000));
+                Logger.Error("Unexpected error while refreshing", ex);
             }
             finally
             {
