@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using CapPerformer.Other;
 using CapPerformer.Services;
 using CapPerformer.ViewModels.Help;
 using CapPerformer.ViewModels.Status;
@@ -26,6 +29,19 @@ namespace CapPerformer.Tests
             ViewModelLocator.Kernel.Get<SettingsProvider>().ConnectWebsiteAddress = address;
             await locator.ConnectWithWebsiteViewModel.Loaded();
             Assert.Equal(address, locator.ConnectWithWebsiteViewModel.WebsiteAddress);
+        }
+
+        [Fact]
+        public void AFatalErrorReachesTheLogFile()
+        {
+            var message = "UNHANDLED GLOBAL EXCEPTION " + Guid.NewGuid();
+
+            // As App.UnhandledExceptionHandler logs it.
+            new Logger(typeof(AppDomain)).Fatal(message, new InvalidOperationException("broken"));
+            NLog.LogManager.Flush();
+
+            var logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CapPerformer", "logs");
+            Assert.Contains(Directory.GetFiles(logs).Select(File.ReadAllText), text => text.Contains(message) && text.Contains("broken"));
         }
     }
 }
