@@ -153,10 +153,29 @@ namespace CapPerformer.ViewModels.Settings
             }
         }
 
+        /// <summary>
+        /// The main screen may have changed the folders since they were read, so the root (and
+        /// through it level 1) is read from disk again.
+        /// </summary>
+        public override async Task Loaded()
+        {
+            await base.Loaded();
+            string path = _settings.DefaultFolderWithCollection;
+            if (path != null && Directory.Exists(path))
+            {
+                SelectedCatalogs[0] = CatalogModelHelper.LoadCatalogModel(new DirectoryInfo(path), path);
+            }
+        }
+
+        /// <summary>
+        /// The main screen reloads its catalogs, so its next save does not write its older copy
+        /// over what was changed here.
+        /// </summary>
         public override async Task Unloaded()
         {
             await base.Unloaded();
             _settings.Save();
+            await ViewModelLocator.Instance.MainViewModel.LoadCatalogsData();
         }
 
         private void ChangeRootFolder(object parameter)
