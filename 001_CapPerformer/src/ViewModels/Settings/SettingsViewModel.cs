@@ -52,11 +52,7 @@ namespace CapPerformer.ViewModels.Settings
             // The handler is subscribed before the root is assigned, so that assignment goes
             // through the same handler that reloads the next level.
             SelectedCatalogs.CollectionChanged += SelectedCatalogsChanged;
-            string path = _settings.DefaultFolderWithCollection;
-            if (path != null && Directory.Exists(path))
-            {
-                SelectedCatalogs[0] = CatalogModelHelper.LoadCatalogModel(new DirectoryInfo(path), _settings.DefaultFolderWithCollection);
-            }
+            LoadRootCatalog();
 
             ChangeRootFolderCommand = new RelayCommand<object>(ChangeRootFolder);
             RefreshAllCatalogsDataCommand = new RelayCommand(RefreshAllCatalogsData, () => !string.IsNullOrEmpty(Level0_SourceFolder));
@@ -160,11 +156,7 @@ namespace CapPerformer.ViewModels.Settings
         public override async Task Loaded()
         {
             await base.Loaded();
-            string path = _settings.DefaultFolderWithCollection;
-            if (path != null && Directory.Exists(path))
-            {
-                SelectedCatalogs[0] = CatalogModelHelper.LoadCatalogModel(new DirectoryInfo(path), path);
-            }
+            LoadRootCatalog();
         }
 
         /// <summary>
@@ -257,6 +249,15 @@ namespace CapPerformer.ViewModels.Settings
             finally
             {
                 IsRefreshing = false;
+            }
+        }
+
+        private void LoadRootCatalog()
+        {
+            string path = _settings.DefaultFolderWithCollection;
+            if (path != null && Directory.Exists(path))
+            {
+                SelectedCatalogs[0] = CatalogModelHelper.LoadCatalogModel(new DirectoryInfo(path), _settings.DefaultFolderWithCollection);
             }
         }
 
