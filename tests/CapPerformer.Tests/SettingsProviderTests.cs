@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
@@ -13,6 +14,8 @@ namespace CapPerformer.Tests
         [Fact]
         public void EveryValueOutlivesTheProviderAndThePasswordIsKeptProtected()
         {
+            // As App.App_OnStartup does before anything is saved.
+            Directory.CreateDirectory(Configuration.CapPerformerInfoTempDir);
             var unique = Guid.NewGuid().ToString("N");
             var number = new Random().Next(10, 1000);
             var first = new SettingsProvider
