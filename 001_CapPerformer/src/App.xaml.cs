@@ -33,6 +33,7 @@ namespace CapPerformer
                 {
                     Process.Start(ResourceAssembly.Location);
                     Current.Shutdown();
+                    return;
                 }
             }
 
