@@ -267,12 +267,15 @@ namespace CapPerformer.ViewModels.Settings
             // level was picked.
             var index = (e as SelectedCatalogChangedEventArgs).IndexOfChanged;
             // Clearing a slot reloads nothing. A new pick becomes LastSelected and refills the
-            // level below it.
+            // level below it; level 4 has no level below.
             if ((e as SelectedCatalogChangedEventArgs).NewValue != null)
             {
                 LastSelected = SelectedCatalogs[index];
                 LastSelected.PropertyChanged += CatalogModelPropertyChanged;
-                RefreshLevel(index + 1);
+                if (index + 1 < LevelsCatalogs.Count)
+                {
+                    RefreshLevel(index + 1);
+                }
             }
         }
     }
