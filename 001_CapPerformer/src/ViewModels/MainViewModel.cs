@@ -319,8 +319,8 @@ namespace CapPerformer.ViewModels
                 {
                     if (value != null)
                     {
-                        // The handler is attached on every selection with no detach, so repeated
-                        // selections add the same handler several times.
+                        // Detached first, so repeated selections keep the handler attached once.
+                        SelectedCatalogs[CurrentLevel].PropertyChanged -= CatalogModelPropertyChanged;
                         SelectedCatalogs[CurrentLevel].PropertyChanged += CatalogModelPropertyChanged;
 
                         // The model from the list replaces the stored entry that has the same
@@ -817,13 +817,13 @@ namespace CapPerformer.ViewModels
                 case ".bmp":
                     // path comes without an extension. Any choice other than bmp or png is saved
                     // as JPEG with quality 100.
-                    imgResizedAndReady.ToBitmap().Save(path + ".bmp", ImageFormat.Bmp);
+                    using (Bitmap bitmap = imgResizedAndReady.ToBitmap()) bitmap.Save(path + ".bmp", ImageFormat.Bmp);
                     break;
                 case ".png":
-                    imgResizedAndReady.ToBitmap().Save(path + ".png", ImageFormat.Png);
+                    using (Bitmap bitmap = imgResizedAndReady.ToBitmap()) bitmap.Save(path + ".png", ImageFormat.Png);
                     break;
                 default:
-                    SaveJpeg(path + ".jpg", imgResizedAndReady.ToBitmap(), 100);
+                    using (Bitmap bitmap = imgResizedAndReady.ToBitmap()) SaveJpeg(path + ".jpg", bitmap, 100);
                     break;
             }
 
@@ -979,7 +979,7 @@ namespace CapPerformer.ViewModels
                     // The directory and base name are split out so that SaveImage can append the
                     // extension that fits the chosen format.
                     SaveImage(Path.GetDirectoryName(dlg.FileName) + "\\" + Path.GetFileNameWithoutExtension(dlg.FileName), Path.GetExtension(dlg.FileName));
-                    AddToViewListWithImages(dlg.FileName + "." + Properties.Settings.Default.default_extension);
+                    AddToViewListWithImages(dlg.FileName);
                 }
                 else
                 {
@@ -1141,11 +1141,14 @@ namespace CapPerformer.ViewModels
             model.ListType = listType;
 
             // Depth is the count of backslash-separated parts of the relative path, so "a\b" gives
-            // 2. This must be a valid index into the five-slot LevelsCatalogs, and that slot must
-            // already hold a list.
+            // 2. Up to depth 4 it indexes the five-slot LevelsCatalogs, whose slot already holds a
+            // list; a folder at depth 5 has no list shown.
             int catalogDeepness = model.DirRelativePath.Split('\\').Length;
-            LevelsCatalogs[catalogDeepness].Add(model);
-            LevelsCatalogs[catalogDeepness].Sort();
+            if (catalogDeepness < LevelsCatalogs.Count)
+            {
+                LevelsCatalogs[catalogDeepness].Add(model);
+                LevelsCatalogs[catalogDeepness].Sort();
+            }
 
             CatalogsInRightList.Sort();
 
@@ -1198,8 +1201,8 @@ namespace CapPerformer.ViewModels
             int catalogDeepness = model.DirRelativePath.Split('\\').Length;
             SelectedCapInFolder = null;
             // The matching catalog for the current level is found by DirName before loading. The
-            // result is null when no name matches.
-            SelectedCatalogs[CurrentLevel] = LevelsCatalogs[CurrentLevel].FirstOrDefault(x => x.DirName == model.DirName);
+            // result is null when no name matches, or at level 0, whose slot holds no list.
+            SelectedCatalogs[CurrentLevel] = LevelsCatalogs[CurrentLevel]?.FirstOrDefault(x => x.DirName == model.DirName);
             LoadCatalogsData(Path.Combine(Properties.Settings.Default.default_folder_with_collection, model.DirRelativePath), catalogDeepness);
         }
 

@@ -551,10 +551,14 @@ namespace CapPerformer.ViewModels.Main
                 _settings.DefaultFolderWithCollection, false);
             catalogModel.PropertyChanged += CatalogModelPropertyChanged;
             // Depth is the number of backslash-separated segments of the relative path. For
-            // example, "A\B" gives 2, so the new folder joins the list at index 2.
+            // example, "A\B" gives 2, so the new folder joins the list at index 2. A folder at
+            // depth 5 has no list shown.
             var dirDeepLevel = catalogModel.DirRelativePath.Split('\\').Length;
-            LevelsCatalogs[dirDeepLevel].Add(catalogModel);
-            LevelsCatalogs[dirDeepLevel].Sort();
+            if (dirDeepLevel < LevelsCatalogs.Count)
+            {
+                LevelsCatalogs[dirDeepLevel].Add(catalogModel);
+                LevelsCatalogs[dirDeepLevel].Sort();
+            }
             CatalogsInRightList.Sort();
             SelectedCatalogs[CurrentLevel] = catalogModel;
         }
@@ -656,13 +660,14 @@ namespace CapPerformer.ViewModels.Main
                         Extension = Path.GetExtension(file),
                         IsEditing = false,
                         IsSelected = false,
-                        ImageModel = SelectedCatalogs[CurrentLevel].CapsInFolder.Single(x => x.Name == Path.GetFileName(file))
+                        ImageModel = SelectedCatalogs[CurrentLevel].CapsInFolder.SingleOrDefault(x => x.Name == Path.GetFileName(file))
                     };
 
+                    // A file that the folder's info.cpi does not list yet joins it and the list.
                     if (imageDetailsModel.ImageModel == null)
                     {
-                        AddToViewListWithImages(imageDetailsModel.Path);
-                        return;
+                        Application.Current.Dispatcher.Invoke(() => AddToViewListWithImages(imageDetailsModel.Path));
+                        continue;
                     }
 
                     token.ThrowIfCancellationRequested();
@@ -829,16 +834,16 @@ namespace CapPerformer.ViewModels.Main
 
         private async Task OpenFileWithScan()
             {
-            // OpenFileDialog filters alternate description and pattern separated by '|'. The index
-            // of the entry containing the default scan extension is used as the dialog's starting
-            // filter.
+            // OpenFileDialog filters alternate description and pattern separated by '|'. The
+            // description-and-pattern pair holding the default scan extension, counted from 1, is
+            // the dialog's starting filter.
             var extensions = "JPEG (*.jpg)| *.jpg;|" +
                              "Obraz PNG (*.png)| *.png;|" +
                              "BMP (*.bmp)| *.bmp;";
             var extensionsList = extensions.Split('|').ToList();
             var currentExtension =
                 extensionsList.First(x => x.Contains(_settings.DefaultScanExtension));
-            var filterIndex = extensionsList.IndexOf(currentExtension);
+            var filterIndex = extensionsList.IndexOf(currentExtension) / 2 + 1;
 
             var dlg = new OpenFileDialog
             {
@@ -920,7 +925,14 @@ namespace CapPerformer.ViewModels.Main
                     // separately. For example, "C:\x\cap.png" is split into "C:\x\cap" and ".png".
                     SaveImage(Path.Combine(Path.GetDirectoryName(dlg.FileName),
                         Path.GetFileNameWithoutExtension(dlg.FileName)), Path.GetExtension(dlg.FileName));
-                    AddToViewListWithImages(dlg.FileName);
+                    // Only a cap saved into the chosen folder joins its list and info.cpi; another
+                    // folder takes it in when it is opened.
+                    var folder = SelectedCatalogs[CurrentLevel];
+                    if (folder != null && string.Equals(Path.GetDirectoryName(dlg.FileName),
+                        Path.Combine(_settings.DefaultFolderWithCollection, folder.DirRelativePath), StringComparison.OrdinalIgnoreCase))
+                    {
+                        AddToViewListWithImages(dlg.FileName);
+                    }
                     SearchCapName = string.Empty;
                 }
                 else
