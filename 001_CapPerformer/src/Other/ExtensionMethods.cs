@@ -58,11 +58,12 @@ namespace CapPerformer.Other
                 try
                 {
                     var x = new System.Xml.Serialization.XmlSerializer(typeof(T));
-                    TextReader reader = new StreamReader(path);
-                    var thisInstance = (T)x.Deserialize(reader);
-                    reader.Close();
-                    value = thisInstance;
-                    return;
+                    using (TextReader reader = new StreamReader(path))
+                    {
+                        var thisInstance = (T)x.Deserialize(reader);
+                        value = thisInstance;
+                        return;
+                    }
                 }
                 catch (Exception e)
                 {

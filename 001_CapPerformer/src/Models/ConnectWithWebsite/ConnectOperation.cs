@@ -22,7 +22,7 @@ namespace CapPerformer.Models.ConnectWithWebsite
         public string Name { get; }
 
         /// <summary>
-        /// Null while the step runs or when it stopped before a result.
+        /// Null while the step runs.
         /// </summary>
         public bool? Result { get => _result; set => Set(ref _result, value); }
 

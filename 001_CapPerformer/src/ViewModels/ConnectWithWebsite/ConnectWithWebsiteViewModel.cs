@@ -387,6 +387,7 @@ namespace CapPerformer.ViewModels.ConnectWithWebsite
                 {
                     Logger.Error("SendCatalogToServer switch error:\n" + result);
                     OutputMessage = Resources.ErrorWhileUpdatingCatalogsOnTheServer;
+                    operation.Result = false;
                     return false;
                 }
 
@@ -489,6 +490,7 @@ namespace CapPerformer.ViewModels.ConnectWithWebsite
                 {
                     Logger.Error("SendWebsiteInformationResult switch error:\n" + result);
                     OutputMessage = Resources.ErrorWhileUpdatingWebsiteInformation;
+                    operation.Result = false;
                     return false;
                 }
 
@@ -499,6 +501,7 @@ namespace CapPerformer.ViewModels.ConnectWithWebsite
             {
                 OutputMessage = Resources.ErrorWhileUpdatingWebsiteInformation;
                 Logger.Error("SendCatalogToServer error", e);
+                operation.Result = false;
                 return false;
             }
             finally
@@ -544,6 +547,7 @@ namespace CapPerformer.ViewModels.ConnectWithWebsite
                             await AppendResponseMessage(capComputer, Resources.Error);
                             Logger.Error("SynchronizeContentWithServer switch error (" + capComputer.Path + "):\n" + result);
                             OutputMessage = Resources.ErrorWhileProcessingDataOnServer;
+                            operation.Result = false;
                             return false;
                     }
                 }

@@ -96,8 +96,10 @@ namespace CapPerformer.ViewModels.Status
                 _statusTimer = new Timer(Convert.ToDouble(message.Time));
                 _statusTimer.Elapsed += (s, e) =>
                 {
-                    // Stopped on first tick so the clear runs once rather than repeating.
-                    _statusTimer.Stop();
+                    // Stopped on first tick so the clear runs once rather than repeating; a timer
+                    // that a newer message has replaced clears nothing.
+                    ((Timer) s).Stop();
+                    if (s != _statusTimer) return;
                     Message = string.Empty;
                     StatusLevel = new StatusLevelNormal();
                 };
