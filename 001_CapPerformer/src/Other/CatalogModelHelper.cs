@@ -63,21 +63,21 @@ public static class CatalogModelHelper {
         }
             
         //Files with available extensions only
-        var files1 = directory.GetFiles().Where(y => availableExtensions.Contains(y.Extension.ToLower().TrimStart('.'))).ToList();
-        var numberInFolder = (uint)files1.Count;
-        CatalogModel catalogModel1 = new(relativePath, directory.Name, string.Empty, numberInFolder, 0, "images");
+        var imageFiles = directory.GetFiles().Where(y => availableExtensions.Contains(y.Extension.ToLower().TrimStart('.'))).ToList();
+        var numberInFolder = (uint)imageFiles.Count;
+        CatalogModel newCatalogModel = new(relativePath, directory.Name, string.Empty, numberInFolder, 0, "images");
             
-        foreach (var file in files1) {
+        foreach (var file in imageFiles) {
             //For each file
-            var controlSum = new FileInfo(file.FullName).CreateMd5();
+            var controlSum = file.CreateMd5();
 
-            catalogModel1.CapsInFolder.Add(new ImageModel(file.Name, controlSum));
+            newCatalogModel.CapsInFolder.Add(new ImageModel(file.Name, controlSum));
         }
 
         //Saving info file
-        Serializer.Serialize(catalogModel1, catalogFile);
+        Serializer.Serialize(newCatalogModel, catalogFile);
 
-        return catalogModel1;
+        return newCatalogModel;
     }
 
     /// <summary>
@@ -131,7 +131,7 @@ public static class CatalogModelHelper {
         // known but in different entries.
         foreach (var file in files) {
             //For each file
-            var hash = new FileInfo(file.FullName).CreateMd5();
+            var hash = file.CreateMd5();
 
             // The rename check hashes every file in the directory, not only those with available
             // extensions. If the hash is found more than once, an entry is added instead of
@@ -146,7 +146,7 @@ public static class CatalogModelHelper {
                     //Handling edge case, where 2 different files can have the same ControlSum, then we won't do any rename
                     if (directory.GetFiles()
                                  .ToList()
-                                 .FindAll(z => new FileInfo(z.FullName.ToString()).CreateMd5() == hash)
+                                 .FindAll(z => z.CreateMd5() == hash)
                                  .Count == 1)
                         catalogModel.CapsInFolder.First(z => z.ControlSum == hash).Name = file.Name;
                     else

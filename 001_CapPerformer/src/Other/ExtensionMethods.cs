@@ -57,11 +57,10 @@ namespace CapPerformer.Other
             {
                 try
                 {
-                    var x = new System.Xml.Serialization.XmlSerializer(typeof(T));
+                    var serializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
                     using (TextReader reader = new StreamReader(path))
                     {
-                        var thisInstance = (T)x.Deserialize(reader);
-                        value = thisInstance;
+                        value = (T)serializer.Deserialize(reader);
                         return;
                     }
                 }
@@ -96,12 +95,12 @@ namespace CapPerformer.Other
         }
 
         // this implementation assumes that user did not messed with file structure in folder
-        public static CatalogModel LoadCatalogModel(DirectoryInfo x, string defaultFolderWithCollection,
+        public static CatalogModel LoadCatalogModel(DirectoryInfo directory, string defaultFolderWithCollection,
             bool refreshData = false, uint level = 0)
         {
             CatalogModel catalog = new CatalogModel();
             var availableExtensions = Configuration.AvailableExtensions;
-            string infoFileLocation = x.FullName + "\\info.cpi";
+            string infoFileLocation = directory.FullName + "\\info.cpi";
 
             if (File.Exists(infoFileLocation))
             {
@@ -110,19 +109,19 @@ namespace CapPerformer.Other
 
                 if (refreshData)
                 {
-                    int files = x.GetFiles()
+                    int numberOfFiles = directory.GetFiles()
                         .Where(y => availableExtensions.Contains(y.Extension.ToLower().TrimStart('.')))
                         .ToList().Count;
                     // Counts only files whose extension, lowercased and without the dot, is in the
                     // configured list.
-                    catalog.NumberInFolder = (uint) files;
+                    catalog.NumberInFolder = (uint) numberOfFiles;
                     
-                    x.GetFiles()
+                    directory.GetFiles()
                         .Where(y => availableExtensions.Contains(y.Extension.ToLower().TrimStart('.')))
                         .ToList()
                         .ForEach(y =>
                         {
-                            string controlSum = new FileInfo(y.FullName.ToString()).CreateMd5();
+                            string controlSum = y.CreateMd5();
                             // ezy case :)
                             if (catalog.CapsInFolder.Any(z => z.Name == y.Name && z.ControlSum == controlSum))
                             {
@@ -136,8 +135,8 @@ namespace CapPerformer.Other
                                 // Hashes every file in the folder, whatever its extension. A count
                                 // of 1 means only this file has the content, so the old entry is
                                 // renamed; otherwise it is a copy and gets its own entry.
-                                int howMuchHashDuplicates = x.GetFiles()
-                                    .Where(z => new FileInfo(z.FullName.ToString()).CreateMd5() == controlSum)
+                                int howMuchHashDuplicates = directory.GetFiles()
+                                    .Where(z => z.CreateMd5() == controlSum)
                                     .ToList()
                                     .Count;
                                 // duplicates cannot be bc we do not allow one file to occur multiple times in folder
@@ -179,15 +178,15 @@ namespace CapPerformer.Other
 
                     // Taken from the folder's current location and name, so a moved or renamed
                     // folder is picked up.
-                    catalog.DirRelativePath = GetRelativePath(x.FullName, defaultFolderWithCollection);
+                    catalog.DirRelativePath = GetRelativePath(directory.FullName, defaultFolderWithCollection);
                     // if user is brave enough, let him rename by his own
-                    catalog.DirName = x.Name;
+                    catalog.DirName = directory.Name;
 
                     // user deleted file in folder snd after that func should delete it from catalog
                     catalog.CapsInFolder.ToList()
                         .ForEach(y =>
                         {
-                            if (!File.Exists(Path.Combine(x.FullName, y.Name)))
+                            if (!File.Exists(Path.Combine(directory.FullName, y.Name)))
                             {
                                 catalog.CapsInFolder.Remove(y);
                             }
@@ -199,18 +198,18 @@ namespace CapPerformer.Other
             }
             else
             {
-                string relativePath = GetRelativePath(x.FullName, defaultFolderWithCollection);
-                int howMuchAvailableMedia = x.GetFiles()
+                string relativePath = GetRelativePath(directory.FullName, defaultFolderWithCollection);
+                int howMuchAvailableMedia = directory.GetFiles()
                     .Where(y => availableExtensions.Contains(y.Extension.ToLower().TrimStart('.'))).ToList()
                     .Count();
                 // New index with an empty DisplayName; every listed media file gets a checksum.
-                catalog = new CatalogModel(relativePath, x.Name, string.Empty, (uint) howMuchAvailableMedia, 0,
+                catalog = new CatalogModel(relativePath, directory.Name, string.Empty, (uint) howMuchAvailableMedia, 0,
                     "list");
-                x.GetFiles()
+                directory.GetFiles()
                     .Where(y => availableExtensions.Contains(y.Extension.ToLower().TrimStart('.'))).ToList()
                     .ForEach(y =>
                     {
-                        string controlSum = new FileInfo(y.FullName.ToString()).CreateMd5();
+                        string controlSum = y.CreateMd5();
                         catalog.CapsInFolder.Add(new ImageModel(y.Name, controlSum));
                     });
                 ExtensionMethods.Serialize(catalog, infoFileLocation);
@@ -249,7 +248,7 @@ namespace CapPerformer.Other
         public static uint RefreshDataRecursively(string sDir, string defaultFolderWithCollection, uint level = 0)
         {
             // WE ARE CURRENTLY IN FOLDER
-            CatalogModel x = LoadCatalogModel(new DirectoryInfo(sDir), defaultFolderWithCollection, true, level);
+            CatalogModel catalog = LoadCatalogModel(new DirectoryInfo(sDir), defaultFolderWithCollection, true, level);
             uint ammountOfMedia = 0;
 
             foreach (string d in Directory.GetDirectories(sDir))
@@ -277,15 +276,15 @@ namespace CapPerformer.Other
             }
 
             // because of recursion we have to calculate 
-            x.NumberInSubFolders = ammountOfMedia;
+            catalog.NumberInSubFolders = ammountOfMedia;
 
             // Saved again because LoadCatalogModel wrote the index before NumberInSubFolders was
             // known.
-            var subpath = defaultFolderWithCollection + "\\" + x.DirRelativePath + "\\info.cpi";
+            var subpath = defaultFolderWithCollection + "\\" + catalog.DirRelativePath + "\\info.cpi";
 
-            Serialize(x, subpath);
+            Serialize(catalog, subpath);
             // For example, 3 here plus 1 additional plus 10 below returns 14 to the parent.
-            return x.NumberInFolder + x.NumberAdditional + ammountOfMedia;
+            return catalog.NumberInFolder + catalog.NumberAdditional + ammountOfMedia;
         }
 
         public static string RemoveBom(this string value)
@@ -301,11 +300,11 @@ namespace CapPerformer.Other
             {
                 try
                 {
-                    var x = new System.Xml.Serialization.XmlSerializer(typeof(T));
+                    var serializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
                     // Overwrites any existing index file.
                     using (TextWriter writer = new StreamWriter(path))
                     {
-                        x.Serialize(writer, value);
+                        serializer.Serialize(writer, value);
                     }
 
                     return;
