@@ -69,8 +69,7 @@ namespace CapPerformer.Services
                     {
                         // Only unmatched computer caps get the encoded image path, since only they
                         // will be uploaded.
-                        var pathEncoded = Path.Combine(_settings.DefaultFolderWithCollection, capComputer.Path, capComputer.FileName).PathToBase64();
-                        capComputer.ImageEncoded = pathEncoded;
+                        capComputer.ImageEncoded = Path.Combine(_settings.DefaultFolderWithCollection, capComputer.Path, capComputer.FileName).PathToBase64();
                     }
                 }
             });

@@ -75,8 +75,7 @@ namespace CapPerformer.Services
             var client = GetClient();
             var content = new StringContent(JsonConvert.SerializeObject(cap), Encoding.UTF8, "application/json");
             var response = await client.PostAsync(WebsiteRoot + $"/{DeleteCapUrl}", content);
-            var responseMessage = await response.Content.ReadAsStringAsync();
-            return responseMessage;
+            return await response.Content.ReadAsStringAsync();
         }
 
         public async Task<List<CollectionCapDto>> GetAllCaps()
@@ -85,8 +84,7 @@ namespace CapPerformer.Services
             var response = await client.GetAsync(WebsiteRoot + $"/{CollectionGetAllCapsUrl}");
             // Unlike the posting methods, this one throws when the status is not success.
             response.EnsureSuccessStatusCode();
-            var readAsAsync = await response.Content.ReadAsAsync<List<CollectionCapDto>>();
-            return readAsAsync;
+            return await response.Content.ReadAsAsync<List<CollectionCapDto>>();
         }
 
         public async Task<string> SendNewOrUpdatedCap(CollectionCapDto cap)
@@ -94,8 +92,7 @@ namespace CapPerformer.Services
             var client = GetClient();
             var content = new StringContent(JsonConvert.SerializeObject(cap), Encoding.UTF8, "application/json");
             var response = await client.PostAsync(WebsiteRoot + $"/{AddOrUpdateCapUrl}", content);
-            var responseMessage = await response.Content.ReadAsStringAsync();
-            return responseMessage;
+            return await response.Content.ReadAsStringAsync();
         }
 
         public async Task<string> UpdateCatalogsInformation(CollectionMenuEntryDto catalogsModel)
@@ -103,8 +100,7 @@ namespace CapPerformer.Services
             var client = GetClient();
             var content = new StringContent(JsonConvert.SerializeObject(catalogsModel), Encoding.UTF8, "application/json");
             var response = await client.PostAsync(WebsiteRoot + $"/{UpdateCatalogsUrl}", content);
-            var responseMessage = await response.Content.ReadAsStringAsync();
-            return responseMessage;
+            return await response.Content.ReadAsStringAsync();
         }
 
         /// <summary>
@@ -120,8 +116,7 @@ namespace CapPerformer.Services
             var client = GetClient();
             var content = new StringContent(JsonConvert.SerializeObject(websiteInformation), Encoding.UTF8, "application/json");
             var response = await client.PostAsync(WebsiteRoot + $"/{UpdateWebsiteInformationUrl}", content);
-            var responseMessage = await response.Content.ReadAsStringAsync();
-            return responseMessage;
+            return await response.Content.ReadAsStringAsync();
         }
 
         /// <summary>
@@ -130,12 +125,11 @@ namespace CapPerformer.Services
         /// </summary>
         private HttpClient GetClient()
         {
-            var client = new HttpClient
+            return new HttpClient
             {
-                Timeout = System.TimeSpan.FromSeconds(600),
+                Timeout = TimeSpan.FromSeconds(600),
                 DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Bearer", _token) }
             };
-            return client;
         }
     }
 }

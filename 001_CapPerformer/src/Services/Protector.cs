@@ -40,9 +40,7 @@ namespace CapPerformer.Services
         
         public static string UnprotectAsString(byte[] data)
         {
-            var unhashedData = Unprotect(data);
-            var dataAsString = Encoding.UTF8.GetString(unhashedData);
-            return dataAsString;
+            return Encoding.UTF8.GetString(Unprotect(data));
         }
     }
 }
