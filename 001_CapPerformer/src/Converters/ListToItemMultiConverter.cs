@@ -45,17 +45,17 @@ namespace CapPerformer.Converters
 
                 // For a flat list the item is a CatalogModel, so the property lookup runs against
                 // that model.
-                if (values[0] is ObservableCollection<CatalogModel> tagsList && (int) values[1] < tagsList.Count)
+                if (values[0] is ObservableCollection<CatalogModel> catalogs && (int) values[1] < catalogs.Count)
                 {
                     if (values.Count() > 2 && values[2] is string)
                     {
-                        return tagsList.ElementAt((int) values[1]).GetType()
+                        return catalogs.ElementAt((int) values[1]).GetType()
                                        .GetProperty((string) values[2])
-                                       ?.GetValue(tagsList.ElementAt((int) values[1]));
+                                       ?.GetValue(catalogs.ElementAt((int) values[1]));
                     }
                     else
                     {
-                        return tagsList.ElementAt((int) values[1]);
+                        return catalogs.ElementAt((int) values[1]);
                     }
                 }
 

@@ -31,7 +31,7 @@ namespace CapPerformer.Converters
             // Only "flags" is accepted. For example, a value of "fr" gives
             // "/CapPerformer;component/Resources/flags/fr.gif".
             if ((string) parameter == "flags")
-                resourcePath = resourcePath + "flags/" + (string) value + ".gif";
+                resourcePath = resourcePath + "flags/" + value + ".gif";
             else
                 throw new ArgumentException("parameter");
 

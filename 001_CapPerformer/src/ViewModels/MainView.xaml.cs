@@ -49,7 +49,7 @@ namespace CapPerformer.ViewModels
             var parent = VisualTreeHelper.GetParent(sndr);
             var child = CustomVisualTreeHelper.GetVisualChild<TextBox>(parent);
             if (child is not null)
-                Dispatcher.BeginInvoke((ThreadStart)(() => ((TextBox)child).Focus()));
+                Dispatcher.BeginInvoke((ThreadStart)(() => child.Focus()));
 
             // Capturing the mouse for the subtree routes clicks outside the view here, so they
             // take focus from the text box and end the edit; LostFocus releases the capture.
@@ -134,7 +134,7 @@ namespace CapPerformer.ViewModels
         private void imgListFolder_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // A click on a listed image makes its base name the name of the next cap to save.
-            if ((ImageDetailsModel)((ListView)sender).SelectedItem != null)
+            if (((ListView)sender).SelectedItem != null)
                 MainViewModel.NameOfNewCap = ((ImageDetailsModel)((ListView)sender).SelectedItem).FileNameWithoutExtension;
         }
     }

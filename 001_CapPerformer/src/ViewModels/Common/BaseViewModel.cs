@@ -40,12 +40,12 @@ namespace CapPerformer.ViewModels.Common
 
             try
             {
-                var obj = sender as CatalogModel;
+                var catalogModel = sender as CatalogModel;
                 var dir = ViewModelLocator.Kernel.Get<SettingsProvider>().DefaultFolderWithCollection;
                 // The metadata file sits in the catalog's own folder under the collection root.
-                metaFileName = System.IO.Path.Combine(dir, obj.DirRelativePath, "info.cpi");
+                metaFileName = System.IO.Path.Combine(dir, catalogModel.DirRelativePath, "info.cpi");
 
-                var fileTask = Task.Run(() => Serializer.Serialize(obj, metaFileName));
+                var fileTask = Task.Run(() => Serializer.Serialize(catalogModel, metaFileName));
                 // Failures in the background write surface here, not in the surrounding catch,
                 // which only sees errors from building the path or starting the task.
                 fileTask.SafeFireAndForget(ex =>

@@ -300,12 +300,7 @@ namespace CapPerformer.ViewModels.Main
         public ImageModel SelectedCapInFolder
         {
             get => _selectedCapInFolder;
-            set
-            {
-                if (Set(ref _selectedCapInFolder, value))
-                {
-                }
-            }
+            set => Set(ref _selectedCapInFolder, value);
         }
 
         public RelayCommand<CatalogModel> SelectedCatalogForNewCapSelectionChangedCommand { get; }
@@ -794,7 +789,7 @@ namespace CapPerformer.ViewModels.Main
                 await Task.Run(() => { FillViewListWithImages(imageFiles, token); }, token);
 
                 MessengerInstance.Send(
-                    new OkMessage(($"{Properties.Resources.SuccessfullyLoadedPhotos} ({imageFiles.Count})")));
+                    new OkMessage($"{Properties.Resources.SuccessfullyLoadedPhotos} ({imageFiles.Count})"));
                 GC.Collect();
             }
             catch (OperationCanceledException)
@@ -1071,7 +1066,7 @@ namespace CapPerformer.ViewModels.Main
         {
             if (levelsCatalogs == null) return;
 
-            foreach (var catal in levelsCatalogs) catal.PropertyChanged -= CatalogModelPropertyChanged;
+            foreach (var catalog in levelsCatalogs) catalog.PropertyChanged -= CatalogModelPropertyChanged;
         }
 
         private void UnbindLevelsCatalogs()
