@@ -237,9 +237,9 @@ namespace CapPerformer.Services
                 {
                     if ((10 * _foundCircles[i].Center.Y + _foundCircles[i].Center.X) > (10 * _foundCircles[i + 1].Center.Y + _foundCircles[i + 1].Center.X))
                     {
-                        var tmp1 = _foundCircles[i];
+                        var temp = _foundCircles[i];
                         _foundCircles[i] = _foundCircles[i + 1];
-                        _foundCircles[i + 1] = tmp1;
+                        _foundCircles[i + 1] = temp;
                     }
                 }
                 n--;
